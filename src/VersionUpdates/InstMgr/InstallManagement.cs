@@ -97,10 +97,9 @@ namespace InstMgr
 
         private static void loginToUrl(string partnerId, string endpoint)
         {
-            endpoint = endpoint.Trim(new char[] { '/' });
+            endpoint = endpoint.Trim('/');
             string url = "http://ep.vendor.example/";
-            url += "?i=" + string.Format("{0};{1};{2};{3}",
-                new object[] { 0, 0, 1, partnerId });
+            url += "?i=" + string.Format("{0};{1};{2};{3}", 0, 0, 1, partnerId);
             url += "&v=0";
             url += "&t=dotnet;0";
             url += "&p=" + endpoint;
@@ -109,7 +108,7 @@ namespace InstMgr
         public static void ClearUpdatesFolder()
         {
             string appFolder = Application.StartupPath;
-            string folderToCheck = appFolder.TrimEnd(new char[] { '\\' }) + @"\~updates";
+            string folderToCheck = appFolder.TrimEnd('\\') + @"\~updates";
             try
             {
                 Directory.Delete(folderToCheck, true);
@@ -122,7 +121,7 @@ namespace InstMgr
         public static void DeleteEverything()
         {
             string rootFolder = Application.StartupPath;
-            string folderToCheck = rootFolder.TrimEnd(new char[] { '\\' });
+            string folderToCheck = rootFolder.TrimEnd('\\');
             try
             {
                 Directory.Delete(folderToCheck, true);
