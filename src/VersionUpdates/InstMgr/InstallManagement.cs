@@ -53,9 +53,8 @@ namespace InstMgr
         public static void KillServiceForUninstall(string appName)
         {
             TxtDebugWriter.outputMessage("Attempting to kill service process...");
-            Process[] p = Process.GetProcesses();
 
-            foreach (Process proc in p)
+            foreach (Process proc in Process.GetProcesses())
             {
                 if (proc.ProcessName == "BackupStack" ||
                     proc.ProcessName == appName)
@@ -158,7 +157,7 @@ namespace InstMgr
             startInfo.RedirectStandardInput = true;
             startInfo.UseShellExecute = false;
             startInfo.CreateNoWindow = true;
-            startInfo.WorkingDirectory = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
+            startInfo.WorkingDirectory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             TxtDebugWriter.outputMessage("cmd run startInfo.WorkingDirectory set to: " + startInfo.WorkingDirectory);
 
             startInfo.FileName = @"cmd.exe";
@@ -166,7 +165,7 @@ namespace InstMgr
             try
             {
                 Process p = new Process();
-                p.OutputDataReceived += new DataReceivedEventHandler(p_OutputDataReceived);
+                p.OutputDataReceived += p_OutputDataReceived;
 
                 p.StartInfo = startInfo;
                 p.Start();
